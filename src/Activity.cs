@@ -1,0 +1,3 @@
+namespace PhoebeOverlay;
+
+public sealed record Activity(string Kind, DateTimeOffset At);
